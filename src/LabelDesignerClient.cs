@@ -79,7 +79,7 @@ namespace LabelDesigner.Integration.Sdk
         {
             // Null and blank both count as not configured. The trailing slash is trimmed so the
             // join below adds exactly one separator.
-            var designerUrl = (_options.DesignerUrl ?? string.Empty).TrimEnd('/');
+            var designerUrl = (_options.DesignerUrl ?? string.Empty).Trim().TrimEnd('/');
             if (designerUrl.Length == 0)
             {
                 throw new InvalidOperationException("需要配置 DesignerUrl（设计器站点根地址）才能拼调起地址。");
